@@ -240,7 +240,7 @@ public class PlayUI : MonoBehaviour
 		PausePanel.SetActive(true);
 		PlayPanel.SetActive(false);
 		Time.timeScale = 0.0001f;
-		if (GameObject.FindGameObjectWithTag("StartStop").activeInHierarchy || GameObject.FindGameObjectWithTag("FinalStop").activeInHierarchy)
+		if (GameObject.FindGameObjectWithTag("StartStop") != null || GameObject.FindGameObjectWithTag("FinalStop") != null)
 		{
 			StopCoroutine("TimerCo");
 		}
