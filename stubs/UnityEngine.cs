@@ -255,7 +255,7 @@ namespace UnityEngine
 
         public override string ToString()
         {
-            return name + (destroyed ? " destroyed" : activeSelf ? " on" : " off");
+            return name + (destroyed ? " destroyed" : activeSelf ? " on" : " off") + string.Concat(components.Skip(1).Select(c => ", " + c.GetType().Name + " " + c.State()));
         }
     }
 
@@ -274,14 +274,14 @@ namespace UnityEngine
             return gameObject.GetComponentInChildren<T>();
         }
 
-        protected virtual string State()
+        protected internal virtual string State()
         {
             return "";
         }
 
         public override string ToString()
         {
-            return gameObject.name + " " + (destroyed ? "destroyed" : State());
+            return gameObject.name + " " + (destroyed || gameObject.destroyed ? "destroyed" : State());
         }
     }
 
@@ -297,7 +297,7 @@ namespace UnityEngine
             set { localPosition = parent == null ? value : value - parent.position; }
         }
 
-        protected override string State()
+        protected internal override string State()
         {
             return "at " + position;
         }
@@ -307,7 +307,7 @@ namespace UnityEngine
     {
         public Vector2 anchorMin, anchorMax, pivot, anchoredPosition;
 
-        protected override string State()
+        protected internal override string State()
         {
             return $"anchors {anchorMin}-{anchorMax}, pivot {pivot}, at {anchoredPosition}";
         }
@@ -317,7 +317,7 @@ namespace UnityEngine
     {
         public bool enabled = true;
 
-        protected override string State()
+        protected internal override string State()
         {
             return enabled ? "enabled" : "disabled";
         }
@@ -543,7 +543,7 @@ namespace UnityEngine
             isPlaying = true;
         }
 
-        protected override string State()
+        protected internal override string State()
         {
             return isPlaying ? "playing" : "silent";
         }
@@ -559,7 +559,7 @@ namespace UnityEngine
     {
         public float intensity = 1f;
 
-        protected override string State()
+        protected internal override string State()
         {
             return "intensity " + intensity;
         }
@@ -593,7 +593,7 @@ namespace UnityEngine
 
         public override string ToString()
         {
-            return name + " " + string.Join(" ", textures.Values);
+            return string.Join(" ", textures.Values.Select(t => t.name).Prepend(name));
         }
     }
 
@@ -601,7 +601,7 @@ namespace UnityEngine
     {
         public TerrainData terrainData = new TerrainData();
 
-        protected override string State()
+        protected internal override string State()
         {
             return "splats " + string.Join(" ", terrainData.splatPrototypes.Select(s => s.texture));
         }
@@ -635,7 +635,7 @@ namespace UnityEngine
             return bools.GetValueOrDefault(name);
         }
 
-        protected override string State()
+        protected internal override string State()
         {
             return string.Join(", ", bools);
         }
@@ -651,7 +651,7 @@ namespace UnityEngine
     {
         public RigidbodyConstraints constraints;
 
-        protected override string State()
+        protected internal override string State()
         {
             return constraints.ToString();
         }
@@ -685,7 +685,7 @@ namespace UnityEngine.UI
         public bool interactable = true;
         public Action onClick;
 
-        protected override string State()
+        protected internal override string State()
         {
             return (interactable ? "tappable, " : "can't be tapped, ") + GetComponentInChildren<Text>();
         }
@@ -695,7 +695,7 @@ namespace UnityEngine.UI
     {
         public Sprite sprite;
 
-        protected override string State()
+        protected internal override string State()
         {
             return "sprite " + sprite;
         }
@@ -705,7 +705,7 @@ namespace UnityEngine.UI
     {
         public string text = "";
 
-        protected override string State()
+        protected internal override string State()
         {
             return enabled ? "\"" + text + "\"" : "hidden";
         }
@@ -715,7 +715,7 @@ namespace UnityEngine.UI
     {
         public float value;
 
-        protected override string State()
+        protected internal override string State()
         {
             return value.ToString();
         }
