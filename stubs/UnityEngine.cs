@@ -218,11 +218,6 @@ namespace UnityEngine
             return c;
         }
 
-        public T AddComponent<T>() where T : Component
-        {
-            return (T)AddComponent(typeof(T));
-        }
-
         public Component GetComponent(Type type)
         {
             return components.FirstOrDefault(type.IsInstanceOfType);
