@@ -84,6 +84,8 @@ namespace UnityEngine
             }
             Objects.Clear();
             routines.Clear();
+            RenderSettings.skybox = null;
+            RenderSettings.ambientIntensity = 1f;
             Scenes[name]();
             foreach (var b in Live())
             {
