@@ -44,7 +44,7 @@ namespace UnityEngine
             {
                 Call(b, "Update");
             }
-            var boxes = Objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<BoxCollider>()).Where(c => c.enabled).ToList();
+            var boxes = Object.FindObjectsOfType(typeof(BoxCollider)).Cast<BoxCollider>().Where(c => c.enabled).ToList();
             foreach (var b in Live())
             {
                 var me = b.GetComponent<BoxCollider>();
@@ -105,7 +105,7 @@ namespace UnityEngine
 
         static List<MonoBehaviour> Live()
         {
-            return Objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<MonoBehaviour>()).Where(b => b.enabled).ToList();
+            return Object.FindObjectsOfType(typeof(MonoBehaviour)).Cast<MonoBehaviour>().Where(b => b.enabled).ToList();
         }
 
         static bool Overlap(BoxCollider a, BoxCollider b)
