@@ -127,10 +127,13 @@ public class GameTests
         PlayerPrefs.SetInt("TotalDollers", 2500);
         Host.Tap("Bus2UnlockBtn");
         Assert.Equal("1500", menu.BusTotalDollersText.text);
+        Assert.Equal("1500", menu.MainTotalDollersText.text);
+        Assert.True(menu.LevelButtons[3].interactable && !menu.Level4BuyText.activeSelf);
         Assert.True(menu.SelectBtn.activeSelf);
         Host.Tap("Bus3Btn");
         Host.Tap("Bus3UnlockBtn");
         Assert.Equal(0, PlayerPrefs.GetInt("TotalDollers"));
+        Assert.True(menu.LevelButtons[6].interactable && !menu.Level7BuyText.activeSelf);
         Assert.Equal("Yes", PlayerPrefs.GetString("Bus2BuyOrNot"));
         Assert.Equal("Yes", PlayerPrefs.GetString("Bus3BuyOrNot"));
         Assert.True(menu.SelectBtn.activeSelf);

@@ -331,6 +331,9 @@ public class MainUI : MonoBehaviour
                 PlayerPrefs.SetInt("TotalDollers", PlayerPrefs.GetInt("TotalDollers") - 1000);
                 BusTotalDollersText.text = PlayerPrefs.GetInt("TotalDollers").ToString();
                 PlayerPrefs.SetString("Bus2BuyOrNot", "Yes");
+                MainTotalDollersText.text = BusTotalDollersText.text;
+                LevelButtons[3].interactable = true;
+                Level4BuyText.SetActive(false);
                 Bus2UnlockBtn.SetActive(false);
                 SelectBtn.SetActive(true);
             }
@@ -346,6 +349,9 @@ public class MainUI : MonoBehaviour
                 PlayerPrefs.SetInt("TotalDollers", PlayerPrefs.GetInt("TotalDollers") - 1500);
                 BusTotalDollersText.text = PlayerPrefs.GetInt("TotalDollers").ToString();
                 PlayerPrefs.SetString("Bus3BuyOrNot", "Yes");
+                MainTotalDollersText.text = BusTotalDollersText.text;
+                LevelButtons[6].interactable = true;
+                Level7BuyText.SetActive(false);
                 Bus3UnlockBtn.SetActive(false);
                 SelectBtn.SetActive(true);
             }
