@@ -241,7 +241,7 @@ public static class Host
         foreach (var f in script.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly).Where(f => !f.IsDefined(typeof(HideInInspector))))
         {
             var type = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType;
-            Func<string, object> find = name => art.GetValueOrDefault(name) ?? (object)Engine.Objects.Where(o => o.name == name).Select(o => type == typeof(GameObject) ? o : (object)o.GetComponent(type)).FirstOrDefault();
+            Func<string, object> find = name => art.GetValueOrDefault(name) ?? Engine.Objects.Where(o => o.name == name).Select(o => type == typeof(GameObject) ? o : (object)o.GetComponent(type)).FirstOrDefault();
             if (f.FieldType.IsArray)
             {
                 var found = Enumerable.Range(0, int.MaxValue).Select(i => find($"{f.Name}[{i}]")).TakeWhile(o => o != null).ToArray();
